@@ -1,0 +1,233 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media.Animation;
+
+namespace TelleTia
+{
+    /// <summary>
+    /// Clase para la definición de un elemento del plan
+    /// </summary>
+    public partial class AlreniaPlanItem : UserControl
+    {
+        #region Miembros públicos asignadors desde XAML
+
+        public RoutedEventHandler BuyButtonClick
+        {
+            set
+            {
+                // Each assignment adds another handler without removing earlier ones.
+                this.BuyButton.Click += value;
+            }
+        }
+
+        public string PlanPrice
+        {
+            set
+            {
+                this.BuyButtonPrice.Text = value;
+            }
+        }
+
+        public string PlanDescription
+        {
+            set
+            {
+                this.BuyButtonPlanDescription.Text = value;
+            }
+        }
+
+        public Style BuyButtonStyle
+        {
+            set
+            {
+                this.BuyButton.Style = value;
+            }
+
+        }
+
+        public string OfferLimitedLabel
+        {
+            set
+            {
+                // The one label fills both the time-limited row and the special row.
+                this.OfferLimited.Text = value;
+                this.SpecialLimited.Text = value;
+            }
+        }
+
+        public int PanelWidth
+        {
+            set
+            {
+                this.Panel.Width = value;
+            }
+        }
+
+        #endregion
+
+        #region Miembros públicos de sólo lectura
+
+        /// <summary>
+        /// Si la tarjeta tiene oferta especial
+        /// </summary>
+        public bool HasSpecial
+        {
+            get;
+            private set;
+        }
+
+        /// <summary>
+        /// Si la tarjeta tiene oferta
+        /// </summary>
+        public bool HasOffer
+        {
+            get;
+            private set;
+        }
+
+        /// <summary>
+        /// Si la oferta es temporal
+        /// </summary>
+        public bool OfferIsLimited
+        {
+            get;
+            private set;
+        }
+
+        #endregion
+
+        #region Miembros públicos de lectura/escritura
+
+        public string ProductId
+        {
+            get;set;
+        }
+
+        public string OfferProductId
+        {
+            get;set;
+        }
+
+        public string SpecialProductId
+        {
+            get;set;
+        }
+
+        #endregion
+
+
+        /// <summary>
+        /// The storyboard last started by SetOffer or SetSpecial; it stays null until one of them
+        /// runs.
+        /// </summary>
+        private Storyboard sb { get; set; }
+
+        public AlreniaPlanItem()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Asociar una oferta al plan
+        /// </summary>
+        /// <param name="offerPrice">Precio de la oferta</param>
+        /// <param name="offerDiscount">Etiqueta del descuento</param>
+        /// <param name="planPrice">Precio original</param>
+        /// <param name="offerProductId">ID de producto de la oferta</param>
+        /// <param name="remainingTime">Tiempo restante si la oferta es temporal</param>
+        /// <param name="isLimited">Si la oferta es temporal</param>
+        public void SetOffer(string offerPrice, string offerDiscount, string planPrice, string offerProductId, string remainingTime, bool isLimited)
+        {
+            this.HasOffer = true;
+            this.OfferIsLimited = isLimited;
+
+            // The PlanPrice setter writes the buy button's price, so the button now shows the
+            // offer price and the original price moves to the struck-through bubble text.
+            this.PlanPrice = offerPrice;
+            this.OfferProductId = offerProductId;
+            this.OfferDiscount.Text = offerDiscount;
+            this.OfferOldPrice.Text = planPrice;
+
+            if (isLimited)
+            {
+                this.OfferTimeLeft.Text = remainingTime;
+                this.LimitedOfferText.Visibility = Visibility.Visible;
+            }
+            else
+            {
+                this.OfferTimeLeft.Text = "";
+                // Hidden still reserves the row's space in the bubble, unlike Collapsed.
+                this.LimitedOfferText.Visibility = Visibility.Hidden;
+            }
+
+            this.bubbleAndContent.Visibility = Visibility.Visible;
+
+            // The storyboard is started with the bubble as its target root, so it animates the
+            // bubble's TranslateTransform.Y from 0 to -6 and back, 0.4 s each way, until stopped.
+            sb = this.FindResource("yBumpingTopAnim") as Storyboard;
+            sb.Begin(this.bubbleAndContent);
+        }
+
+        /// <summary>
+        /// Eliminar la oferta del plan
+        /// </summary>
+        public void UnsetOffer()
+        {
+            // Only HasOffer is cleared here; HasSpecial, OfferIsLimited, the texts and the button
+            // price keep their values.
+            this.HasOffer = false;
+            this.bubbleAndContent.Visibility = Visibility.Hidden;
+            this.LimitedOfferText.Visibility = Visibility.Hidden;
+            this.SpecialOfferText.Visibility = Visibility.Hidden;
+
+            StopBouncingBox();
+        }
+
+        /// <summary>
+        /// Asociar una oferta al producto actual
+        /// </summary>
+        /// <param name="offerName">Nombre de la oferta</param>
+        /// <param name="discount">Etiqueta del descuento</param>
+        /// <param name="price">Precio de la oferta</param>
+        /// <param name="productId">ID de producto de la oferta</param>
+        /// <param name="parentPrice">Precio original</param>
+        public void SetSpecial(string offerName, string discount, string price, string productId, string parentPrice)
+        {
+            this.OfferOldPrice.Text = parentPrice;
+            this.OfferDiscount.Text = discount;
+            // Written directly to the button text, as PlanPrice does, without changing HasOffer.
+            this.BuyButtonPrice.Text = price;
+            this.SpecialLabel.Text = offerName;
+            this.SpecialProductId = productId;
+
+            this.bubbleAndContent.Visibility = Visibility.Visible;
+            this.LimitedOfferText.Visibility = Visibility.Hidden;
+            this.SpecialOfferText.Visibility = Visibility.Visible;
+
+            sb = this.FindResource("yBumpingTopAnim") as Storyboard;
+            sb.Begin(this.bubbleAndContent);
+
+            this.HasSpecial = true;
+        }
+
+        /// <summary>
+        /// Actualizar el tiempo restante de una oferta temporal
+        /// </summary>
+        /// <param name="time"></param>
+        public void UpdateOfferRemainingTime(string time)
+        {
+            // The text changes even while the time-limited row is hidden.
+            this.OfferTimeLeft.Text = time;
+        }
+
+        /// <summary>
+        /// Parar la animación del recuadro de descuento
+        /// </summary>
+        public void StopBouncingBox()
+        {
+            // Null when no offer or special has been set, so stopping is skipped.
+            if (sb != null)
+                sb.Stop();
+        }
+    }
+}
