@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
 using Newtonsoft.Json.Linq;
-using VoicemodSDKDotNET;
+using Voicemod = AlreniaSDKDotNET.Alrenia;
 using System.Windows.Forms;
 using GarneLor.Properties;
 using System.IO;
@@ -222,19 +222,19 @@ namespace GarneLor {
 
             //filtering virtual device
             render = Voicemod.GetOutputDevicesList();
-            // Any device whose name contains "Voicemod V" is kept aside as the virtual device and
-            // removed from the lists shown. Only the first match is kept.
-            if (render.Exists(x => x.deviceName.Contains("Voicemod V"))) {
+            // Any device whose name contains "Alrenia Audio Driver" is kept aside as the virtual
+            // device and removed from the lists shown. Only the first match is kept.
+            if (render.Exists(x => x.deviceName.Contains("Alrenia Audio Driver"))) {
                 VOutput = true;
-                VACOutput = render.Find(x => x.deviceName.Contains("Voicemod V"));
-                render.RemoveAll(x => x.deviceName.Contains("Voicemod V"));
+                VACOutput = render.Find(x => x.deviceName.Contains("Alrenia Audio Driver"));
+                render.RemoveAll(x => x.deviceName.Contains("Alrenia Audio Driver"));
             }
 
             capture = Voicemod.GetInputDevicesList();
-            if (capture.Exists(x => x.deviceName.Contains("Voicemod V"))) {
+            if (capture.Exists(x => x.deviceName.Contains("Alrenia Audio Driver"))) {
                 VInput = true;
-                VACInput = capture.Find(x => x.deviceName.Contains("Voicemod V"));
-                capture.RemoveAll(x => x.deviceName.Contains("Voicemod V"));
+                VACInput = capture.Find(x => x.deviceName.Contains("Alrenia Audio Driver"));
+                capture.RemoveAll(x => x.deviceName.Contains("Alrenia Audio Driver"));
 
             }
 
@@ -265,8 +265,7 @@ namespace GarneLor {
             int iterator = 0;
 
             foreach (string voice in engineVoices) {
-                // This uses the _isPro field, which starts false and is changed only through the
-                // IsPro setter, not the getter.
+                // _isPro starts false and is changed only through the IsPro setter.
                 if (_isPro) { //set collection if its Pro
                     {
                         if (voicesFavouriteAvailable.Contains(voice)) {
@@ -423,7 +422,7 @@ namespace GarneLor {
 
         public bool IsPro {
             get {
-                return true;
+                return _isPro;
             }
             set {
                 _isPro = value;
@@ -455,7 +454,7 @@ namespace GarneLor {
                     }
                     SavedShortcuts[iteration[0]] = shortcut;
                 }
-                // The sets are rebuilt from the _isPro field just assigned, not from the getter.
+                // The sets are rebuilt from the _isPro field just assigned.
                 EnumerateVoicesAvailable();
             }
         }

@@ -9,7 +9,6 @@ using System.Windows.Input;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using GarneLor.Util;
-using Steamworks;
 
 namespace GarneLor
 {

@@ -14,6 +14,6 @@ namespace GarneLor
         /// Each set pushes the new value to the SDK at once, with no range check against MinValue
         /// and MaxValue.
         /// </summary>
-        public float Value { get => _value; set { _value = value; VoicemodSDKDotNET.Voicemod.SetValue(this.Name, value); } }
+        public float Value { get => _value; set { _value = value; AlreniaSDKDotNET.Alrenia.SetValue(this.Name, value); } }
     }
 }

@@ -1,0 +1,6 @@
+namespace GarneLor.Util
+{
+    public class TreeNode<T>
+    {
+    }
+}
