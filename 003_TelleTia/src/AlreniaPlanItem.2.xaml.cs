@@ -9,124 +9,6 @@ namespace TelleTia
     /// </summary>
     public partial class AlreniaPlanItem : UserControl
     {
-        #region Miembros públicos asignadors desde XAML
-
-        public RoutedEventHandler BuyButtonClick
-        {
-            set
-            {
-                // Each assignment adds another handler without removing earlier ones.
-                this.BuyButton.Click += value;
-            }
-        }
-
-        public string PlanPrice
-        {
-            set
-            {
-                this.BuyButtonPrice.Text = value;
-            }
-        }
-
-        public string PlanDescription
-        {
-            set
-            {
-                this.BuyButtonPlanDescription.Text = value;
-            }
-        }
-
-        public Style BuyButtonStyle
-        {
-            set
-            {
-                this.BuyButton.Style = value;
-            }
-
-        }
-
-        public string OfferLimitedLabel
-        {
-            set
-            {
-                // The one label fills both the time-limited row and the special row.
-                this.OfferLimited.Text = value;
-                this.SpecialLimited.Text = value;
-            }
-        }
-
-        public int PanelWidth
-        {
-            set
-            {
-                this.Panel.Width = value;
-            }
-        }
-
-        #endregion
-
-        #region Miembros públicos de sólo lectura
-
-        /// <summary>
-        /// Si la tarjeta tiene oferta especial
-        /// </summary>
-        public bool HasSpecial
-        {
-            get;
-            private set;
-        }
-
-        /// <summary>
-        /// Si la tarjeta tiene oferta
-        /// </summary>
-        public bool HasOffer
-        {
-            get;
-            private set;
-        }
-
-        /// <summary>
-        /// Si la oferta es temporal
-        /// </summary>
-        public bool OfferIsLimited
-        {
-            get;
-            private set;
-        }
-
-        #endregion
-
-        #region Miembros públicos de lectura/escritura
-
-        public string ProductId
-        {
-            get;set;
-        }
-
-        public string OfferProductId
-        {
-            get;set;
-        }
-
-        public string SpecialProductId
-        {
-            get;set;
-        }
-
-        #endregion
-
-
-        /// <summary>
-        /// The storyboard last started by SetOffer or SetSpecial; it stays null until one of them
-        /// runs.
-        /// </summary>
-        private Storyboard sb { get; set; }
-
-        public AlreniaPlanItem()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Asociar una oferta al plan
         /// </summary>
@@ -156,14 +38,14 @@ namespace TelleTia
             else
             {
                 this.OfferTimeLeft.Text = "";
-                // Hidden still reserves the row's space in the bubble, unlike Collapsed.
+                // Hidden still reserves the row's space in the card, unlike Collapsed.
                 this.LimitedOfferText.Visibility = Visibility.Hidden;
             }
 
             this.bubbleAndContent.Visibility = Visibility.Visible;
 
             // The storyboard is started with the bubble as its target root, so it animates the
-            // bubble's TranslateTransform.Y from 0 to -6 and back, 0.4 s each way, until stopped.
+            // bubble's TranslateTransform.Y from 0 to -6 and back, 0.5 s each way, until stopped.
             sb = this.FindResource("yBumpingTopAnim") as Storyboard;
             sb.Begin(this.bubbleAndContent);
         }
@@ -208,26 +90,6 @@ namespace TelleTia
             sb.Begin(this.bubbleAndContent);
 
             this.HasSpecial = true;
-        }
-
-        /// <summary>
-        /// Actualizar el tiempo restante de una oferta temporal
-        /// </summary>
-        /// <param name="time"></param>
-        public void UpdateOfferRemainingTime(string time)
-        {
-            // The text changes even while the time-limited row is hidden.
-            this.OfferTimeLeft.Text = time;
-        }
-
-        /// <summary>
-        /// Parar la animación del recuadro de descuento
-        /// </summary>
-        public void StopBouncingBox()
-        {
-            // Null when no offer or special has been set, so stopping is skipped.
-            if (sb != null)
-                sb.Stop();
         }
     }
 }
