@@ -222,7 +222,7 @@ namespace GarneLor
             SeparatorActivateLicense.Visibility = System.Windows.Visibility.Hidden;
             SeparatorActivateNewLicense.Visibility = System.Windows.Visibility.Hidden;
 
-            if (Properties.Settings.Default.LicenseKey != "")
+            if (Properties.Settings.Default.LicenseKey == "")
             {
                 ActivateLicense.Visibility = System.Windows.Visibility.Visible;
                 SeparatorActivateLicense.Visibility = System.Windows.Visibility.Visible;
@@ -991,7 +991,7 @@ namespace GarneLor
             ExternalBrowserOpener.Navigate(this, "https://www.vendor.example/info-alrenia-windows/", true);
         }
 
-        private void Share_Click(object sender, RoutedEventArgs e)
+        internal void Share_Click(object sender, RoutedEventArgs e)
         {
             string shared = (sender as System.Windows.Controls.Button).Name;
             TelriRia.Shared(shared);
@@ -1297,6 +1297,7 @@ namespace GarneLor
 
                 WindowContentGrid.Opacity = 0.5;
                 this.Background = Brushes.Black;
+                sharewindow.ShowDialog();
                 Activate();
                 WindowContentGrid.Opacity = 1;
                 this.Background = Brushes.Transparent;
@@ -2223,8 +2224,8 @@ namespace GarneLor
                     + "\": {\"default\": " + param.Default
                     + ",  \"maxvalue\": " + param.MaxValue
                     + ",  \"minvalue\": " + param.MinValue
-                    + ",  \"switchGroup\": " + param.SwitchGroup
                     + ",  \"typecontroller\": " + param.TypeController
+                    + ",  \"switchGroup\": " + param.SwitchGroup
                     + ",  \"value\": " + param.Value
                     + " },";
             }
