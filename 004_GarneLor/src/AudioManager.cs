@@ -6,6 +6,7 @@ using Newtonsoft.Json.Linq;
 using Voicemod = AlreniaSDKDotNET.Alrenia;
 using System.Windows.Forms;
 using GarneLor.Properties;
+using GarneLor.Util;
 using System.IO;
 
 namespace GarneLor {

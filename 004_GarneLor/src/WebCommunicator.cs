@@ -9,6 +9,7 @@ using Newtonsoft.Json.Linq;
 using RNCryptor;
 using Microsoft.Win32;
 using GarneLor.Properties;
+using GarneLor.Util;
 using System.Threading;
 
 namespace GarneLor
