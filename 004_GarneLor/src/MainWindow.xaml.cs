@@ -160,6 +160,7 @@ namespace GarneLor
             }
         
             string path = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\Voicemod\";
+            Directory.CreateDirectory(path);
             if (File.Exists(path + "data.cfg"))
             {
                 File.Delete(path + "data.cfg");
