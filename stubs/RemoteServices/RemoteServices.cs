@@ -165,7 +165,7 @@ namespace RemoteServices
             {
                 new JObject
                 {
-                    ["planType"] = "lifetime", ["internalName"] = "onetimepayment", ["price"] = "29.99",
+                    ["planType"] = "oneTimePayment", ["internalName"] = "onetimepayment", ["price"] = "29.99",
                     ["productId"] = "lifetime", ["offer"] = "1",
                     ["offerInfo"] = new JObject { ["offerPrice"] = "14.99", ["offerProductId"] = "lifetime-offer", ["offerDiscount"] = "50%", ["offerDuration"] = "60" }
                 },

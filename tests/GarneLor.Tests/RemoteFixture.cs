@@ -12,6 +12,8 @@ public class RemoteFixture : IDisposable
     public RemoteFixture()
     {
         Environment.SetEnvironmentVariable("http_proxy", Server.Address);
+        // Mono keeps the machine's registry in a folder of its own, which needs root; this one does not.
+        Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "registry"));
         using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Cryptography"))
             if (key.GetValue("MachineGuid") == null)
                 key.SetValue("MachineGuid", Guid.NewGuid().ToString());

@@ -26,13 +26,13 @@ public class LogWriterTests
 [Collection("GarneLor")]
 public class StartupLauncherTests
 {
-    // Turning it on names the entry assembly, which a test host has not: the entry is made here.
     [Fact]
-    public void StartupLaunchOffRemovesTheRunEntry()
+    public void StartupLaunchAddsAndRemovesTheProgramInTheRunKey()
     {
-        using (RegistryKey run = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run"))
-            run.SetValue("GarneLor", "\"GarneLor.exe\"");
+        StartupLauncher.SetStartupLaunch(true);
         Assert.True(StartupLauncher.IsStartupItem());
+        using (RegistryKey run = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run"))
+            Assert.EndsWith("GarneLor.exe\"", (string)run.GetValue("GarneLor"));
 
         StartupLauncher.SetStartupLaunch(false);
 

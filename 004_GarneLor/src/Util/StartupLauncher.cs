@@ -16,7 +16,7 @@ namespace GarneLor.Util
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey(RunKey))
             {
                 if (launch)
-                    key.SetValue(ValueName, "\"" + Assembly.GetEntryAssembly().Location + "\"");
+                    key.SetValue(ValueName, "\"" + Assembly.GetExecutingAssembly().Location + "\"");
                 else
                     key.DeleteValue(ValueName, false);
             }
