@@ -54,7 +54,6 @@ namespace AlreniaSDKDotNET
         {
             public int id;
             public string deviceName;
-            public float sampleRate;
             public bool defaultDevice;
         }
 
@@ -69,9 +68,9 @@ namespace AlreniaSDKDotNET
 
         private static readonly OutputDeviceInfo[] outputs =
         {
-            new OutputDeviceInfo { id = 10, deviceName = "Speakers (High Definition Audio)", sampleRate = 48000f, defaultDevice = true },
-            new OutputDeviceInfo { id = 11, deviceName = "Headphones (USB Audio Device)", sampleRate = 48000f },
-            new OutputDeviceInfo { id = 12, deviceName = "Line (Alrenia Audio Driver)", sampleRate = 48000f },
+            new OutputDeviceInfo { id = 10, deviceName = "Speakers (High Definition Audio)", defaultDevice = true },
+            new OutputDeviceInfo { id = 11, deviceName = "Headphones (USB Audio Device)" },
+            new OutputDeviceInfo { id = 12, deviceName = "Line (Alrenia Audio Driver)" },
         };
 
         private static readonly List<string> presets = new List<string>
