@@ -79,6 +79,20 @@ namespace AlreniaSDKDotNET
             "alien", "baby", "cave", "chipmunk", "robot", "underwater", "zombie", "deep"
         };
 
+        /// <summary>Every voice but nofx has these parameters; a switch has typecontroller 1.</summary>
+        private static readonly Parameter[] parameters =
+        {
+            new Parameter { name = "Pitch", def = 0.5f, max = 1f, min = 0f, type = 0f, group = 0f },
+            new Parameter { name = "Reverb", def = 0.2f, max = 1f, min = 0f, type = 0f, group = 0f },
+            new Parameter { name = "Background", def = 1f, max = 1f, min = 0f, type = 1f, group = 1f },
+        };
+
+        private struct Parameter
+        {
+            public string name;
+            public float def, max, min, type, group;
+        }
+
         private static ErrorCallback errorCallback;
         private static bool running;
         private static bool recording;
@@ -144,6 +158,8 @@ namespace AlreniaSDKDotNET
             if (name != "" && !presets.Contains(name))
                 return VmErrorCode.VMERR_UNKNOWN;
             loadedVoice = name;
+            if (name != "" && name != "nofx" && !values.ContainsKey(name))
+                values[name] = parameters.ToDictionary(p => p.name, p => p.def);
             return VmErrorCode.Success;
         }
 
@@ -170,14 +186,6 @@ namespace AlreniaSDKDotNET
         {
             if (loadedVoice == "" || loadedVoice == "nofx")
                 return "{}";
-            var parameters = new[]
-            {
-                new { name = "Pitch", def = 0.5f, max = 1f, min = 0f, type = 0f, group = 0f },
-                new { name = "Reverb", def = 0.2f, max = 1f, min = 0f, type = 0f, group = 0f },
-                new { name = "Background", def = 1f, max = 1f, min = 0f, type = 1f, group = 1f },
-            };
-            if (!values.ContainsKey(loadedVoice))
-                values[loadedVoice] = parameters.ToDictionary(p => p.name, p => p.def);
             var invariant = System.Globalization.CultureInfo.InvariantCulture;
             return "{" + string.Join(",", parameters.Select(p => string.Format(invariant,
                 "\"{0}\": {{\"default\": {1}, \"maxvalue\": {2}, \"minvalue\": {3}, \"typecontroller\": {4}, \"switchGroup\": {5}, \"value\": {6}}}",

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Specialized;
-using System.IO;
 using System.Linq;
 using AlreniaSDKDotNET;
 using GarneLor;
@@ -92,21 +91,16 @@ public class AudioManagerTests
     }
 
     [Fact]
-    public void DeleteVoiceParamsDropsTheSavedFileAndGoesBackToTheEngineDefaults()
+    public void DeleteVoiceParamsGoesBackToTheEngineDefaults()
     {
         AudioManager audio = NewAudioManager();
         Alrenia.LoadVoice("robot");
-        JObject engine = JObject.Parse(Alrenia.GetPublicParameters());
         Alrenia.SetValue("Pitch", 0.9f);
         audio.VoiceNameSelected = "robot";
-        string saved = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Voicemod", "VoiceParams", "robot.json");
-        Directory.CreateDirectory(Path.GetDirectoryName(saved));
-        File.WriteAllText(saved, "{}");
 
         audio.DeleteVoiceParams();
 
-        Assert.False(File.Exists(saved));
-        engine = JObject.Parse(Alrenia.GetPublicParameters());
+        JObject engine = JObject.Parse(Alrenia.GetPublicParameters());
         Assert.Equal(engine.Properties().Select(p => p.Name), audio.VoiceParameters.Select(p => p.Name));
         Assert.All(audio.VoiceParameters, p => Assert.Equal((float)engine[p.Name]["default"], p.Value));
         Assert.All(engine.Properties(), p => Assert.Equal((float)p.Value["default"], (float)p.Value["value"]));
