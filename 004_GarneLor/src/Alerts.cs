@@ -31,7 +31,7 @@ namespace GarneLor
     public class BoardingBetaTesters : AlertWindow
     {
         public BoardingBetaTesters()
-            : base("Thank you, beta tester", "Thanks for testing GarneLor. The PRO voices are open to you while the beta lasts.")
+            : base("Thank you, beta tester", "Thanks for testing GarneLor and helping us make it better.")
         {
         }
     }
