@@ -61,9 +61,9 @@ namespace AlreniaSDKDotNET
 
         private static readonly InputDeviceInfo[] inputs =
         {
-            new InputDeviceInfo { id = 0, deviceName = "Microphone (USB Audio Device)", sampleRate = 48000f },
+            new InputDeviceInfo { id = 0, deviceName = "Microphone (USB Audio Device)", sampleRate = 48000f, defaultDevice = true },
             new InputDeviceInfo { id = 1, deviceName = "Line In (High Definition Audio)", sampleRate = 44100f },
-            new InputDeviceInfo { id = 2, deviceName = "Microphone (Alrenia Audio Driver)", sampleRate = 48000f, defaultDevice = true },
+            new InputDeviceInfo { id = 2, deviceName = "Microphone (Alrenia Audio Driver)", sampleRate = 48000f },
         };
 
         private static readonly OutputDeviceInfo[] outputs =

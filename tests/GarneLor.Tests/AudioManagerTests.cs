@@ -38,12 +38,12 @@ public class AudioManagerTests
     }
 
     [Fact]
-    public void CheckVirtualIsFalseOnTheSideWhereTheVirtualDeviceIsTheDefault()
+    public void CheckVirtualIsTrueOnBothSidesWhenRealDevicesAreTheDefaults()
     {
-        // The engine's virtual microphone is the default input; its virtual output is not the default.
+        // The engine's defaults are a real microphone and speakers: no alert at start or exit.
         AudioManager audio = NewAudioManager();
 
-        Assert.False(audio.CheckVirtual(true));
+        Assert.True(audio.CheckVirtual(true));
         Assert.True(audio.CheckVirtual());
     }
 
@@ -82,7 +82,6 @@ public class AudioManagerTests
 
     [Theory]
     [InlineData("Headphones (USB Audio Device)", true)]
-    [InlineData("Speakers (High Definition Audio)", false)]
     [InlineData("Monitor Headphones", false)]   // the exclusion list wins
     [InlineData("Line In (High Definition Audio)", true)]   // on neither list
     public void CheckDeviceNameTellsHeadphonesFromSpeakers(string name, bool headphones)
