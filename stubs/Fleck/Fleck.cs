@@ -1,10 +1,14 @@
 // Stands in for the Fleck WebSocket server library (not served on NuGet): only the members that
-// 005_StreamDeckServerAPI's SocketsServerFleck calls, served by HttpListener's WebSockets.
+// 005_StreamDeckServerAPI's SocketsServerFleck calls. It listens on a plain socket, as Fleck does,
+// answers the HTTP upgrade (RFC 6455) for any Host and path, and hands the stream to
+// System.Net.WebSockets.WebSocketProtocol.
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Net.WebSockets;
+using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -23,7 +27,7 @@ namespace Fleck
     public class WebSocketServer
     {
         readonly Uri location;
-        HttpListener listener;
+        TcpListener listener;
 
         public int Port { get; private set; }
 
@@ -33,37 +37,50 @@ namespace Fleck
             Port = this.location.Port;
         }
 
-        // Listens on the location's host, port and path; port 0 takes a free port, read back from Port.
+        // Listens on the location's address and port; port 0 takes a free port, read back from Port.
         public void Start(Action<IWebSocketConnection> config)
         {
-            if (Port == 0)
-            {
-                TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                Port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-            }
-            listener = new HttpListener();
-            listener.Prefixes.Add("http://" + location.Host + ":" + Port + location.AbsolutePath.TrimEnd('/') + "/");
+            listener = new TcpListener(IPAddress.Parse(location.Host), Port);
             listener.Start();
+            Port = ((IPEndPoint)listener.LocalEndpoint).Port;
             Task.Run(() => Listen(config));
         }
 
         async Task Listen(Action<IWebSocketConnection> config)
         {
-            while (listener.IsListening)
+            while (true)
             {
-                HttpListenerContext context = await listener.GetContextAsync();
-                if (!context.Request.IsWebSocketRequest)
-                {
-                    context.Response.StatusCode = 400;
-                    context.Response.Close();
-                    continue;
-                }
-                WebSocketConnection connection = new WebSocketConnection();
-                config(connection);
-                _ = connection.Serve(context);
+                TcpClient client = await listener.AcceptTcpClientAsync();
+                _ = Task.Run(() => Accept(client, config));
             }
+        }
+
+        // Answers the upgrade request with 101 and its Sec-WebSocket-Accept; any other request gets 400.
+        static async Task Accept(TcpClient client, Action<IWebSocketConnection> config)
+        {
+            NetworkStream stream = client.GetStream();
+            StringBuilder request = new StringBuilder();
+            int next;
+            while (!request.ToString().EndsWith("\r\n\r\n") && (next = stream.ReadByte()) >= 0)
+                request.Append((char)next);
+            string key = request.ToString().Split(new[] { "\r\n" }, StringSplitOptions.None)
+                .Where(line => line.StartsWith("Sec-WebSocket-Key:", StringComparison.OrdinalIgnoreCase))
+                .Select(line => line.Substring(line.IndexOf(':') + 1).Trim()).FirstOrDefault();
+            string response = key == null
+                ? "HTTP/1.1 400 Bad Request\r\nContent-Length: 0\r\nConnection: close\r\n\r\n"
+                : "HTTP/1.1 101 Switching Protocols\r\nUpgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Accept: " +
+                  Convert.ToBase64String(SHA1.Create().ComputeHash(Encoding.ASCII.GetBytes(key + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11"))) + "\r\n\r\n";
+            byte[] bytes = Encoding.ASCII.GetBytes(response);
+            await stream.WriteAsync(bytes, 0, bytes.Length);
+            if (key == null)
+            {
+                client.Close();
+                return;
+            }
+            WebSocketConnection connection = new WebSocketConnection();
+            config(connection);
+            await connection.Serve(WebSocketProtocol.CreateFromStream(stream, true, null, TimeSpan.Zero));
+            client.Close();
         }
     }
 
@@ -92,11 +109,11 @@ namespace Fleck
         }
 
         // Reads whole text messages until the peer closes; an error ends the connection after OnError.
-        internal async Task Serve(HttpListenerContext context)
+        internal async Task Serve(WebSocket socket)
         {
+            this.socket = socket;
             try
             {
-                socket = (await context.AcceptWebSocketAsync(null)).WebSocket;
                 OnOpen();
                 byte[] buffer = new byte[4096];
                 MemoryStream message = new MemoryStream();
@@ -117,11 +134,16 @@ namespace Fleck
                     }
                 }
             }
+            catch (Exception exception) when (exception is WebSocketException || exception is IOException)
+            {
+                // The peer went away without a close handshake: reported as Fleck reports a reset socket.
+                OnError(new IOException("The connection was dropped.", new SocketException((int)SocketError.ConnectionReset)));
+            }
             catch (Exception exception)
             {
                 OnError(exception);
             }
-            socket?.Dispose();
+            socket.Dispose();
             OnClose();
         }
     }
