@@ -16,6 +16,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using System.Web;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace RemoteServices
@@ -78,31 +79,42 @@ namespace RemoteServices
 
         void Answer(HttpListenerContext context)
         {
-            Uri url = context.Request.Url;
-            NameValueCollection form;
-            using (StreamReader reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
-                form = HttpUtility.ParseQueryString(reader.ReadToEnd());
-
-            string reply = null;
-            int status = 404;
-            if (context.Request.HttpMethod == "POST" && url.Host == "www.google-analytics.com" && url.AbsolutePath == "/collect")
+            try
             {
-                lock (hits)
-                    hits.Add(form);
-                status = 200;
-            }
-            else if (context.Request.HttpMethod == "POST" && url.Host == "api.desktop-service.example" && url.AbsolutePath.StartsWith(ApiPath))
-            {
-                string request = new RNCryptor.Decryptor().Decrypt(form["content"] ?? "", SendKey);
-                status = request == "" ? 400 : 404;
-                if (request != "")
-                    reply = Api(url.AbsolutePath.Substring(ApiPath.Length).TrimEnd('/'), JObject.Parse(request), ref status);
-            }
+                Uri url = context.Request.Url;
+                NameValueCollection form;
+                using (StreamReader reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
+                    form = HttpUtility.ParseQueryString(reader.ReadToEnd());
 
-            context.Response.StatusCode = status;
-            byte[] body = Encoding.UTF8.GetBytes(reply ?? "");
-            context.Response.OutputStream.Write(body, 0, body.Length);
-            context.Response.Close();
+                string reply = null;
+                int status = 404;
+                if (context.Request.HttpMethod == "POST" && url.Host == "www.google-analytics.com" && url.AbsolutePath == "/collect")
+                {
+                    lock (hits)
+                        hits.Add(form);
+                    status = 200;
+                }
+                else if (context.Request.HttpMethod == "POST" && url.Host == "api.desktop-service.example" && url.AbsolutePath.StartsWith(ApiPath))
+                {
+                    string request = new RNCryptor.Decryptor().Decrypt(form["content"] ?? "", SendKey);
+                    status = request == "" ? 400 : 404;
+                    if (request != "")
+                        reply = Api(url.AbsolutePath.Substring(ApiPath.Length).TrimEnd('/'), JObject.Parse(request), ref status);
+                }
+
+                context.Response.StatusCode = status;
+                byte[] body = Encoding.UTF8.GetBytes(reply ?? "");
+                context.Response.OutputStream.Write(body, 0, body.Length);
+            }
+            catch (JsonReaderException)
+            {
+                // The request's content decrypted to something that is not JSON.
+                context.Response.StatusCode = 400;
+            }
+            finally
+            {
+                context.Response.Close();
+            }
         }
 
         // Returns the encrypted reply and sets status 200, or leaves status as it is and returns null.
