@@ -28,7 +28,6 @@ typedef uint32_t MMRESULT;
 #define ACM_FORMATSUGGESTF_NSAMPLESPERSEC 0x00040000u
 #define ACM_FORMATSUGGESTF_WBITSPERSAMPLE 0x00080000u
 #define ACM_STREAMOPENF_QUERY 0x00000001u
-#define ACM_STREAMSIZEF_DESTINATION 0x00000001u
 #define ACM_STREAMCONVERTF_START 0x00000010u
 #define ACMSTREAMHEADER_STATUSF_DONE 0x00010000u
 #define ACMSTREAMHEADER_STATUSF_PREPARED 0x00020000u
@@ -185,19 +184,18 @@ MMRESULT acmStreamClose(void *has, uint32_t fdwClose)
     return close_stream(has);
 }
 
-/* Sizes are worst cases, so a buffer of the given size always holds what one call gives. */
+/* PCM bytes that cbInput MP3 bytes can give, the only size NAudio asks for. A worst case, so a
+   buffer of that size always holds what one call gives. */
 MMRESULT acmStreamSize(void *has, uint32_t cbInput, uint32_t *pdwOutputBytes, uint32_t fdwSize)
 {
     stream *s = has;
+    (void)fdwSize;
     if (s == NULL)
         return MMSYSERR_INVALHANDLE;
     if (pdwOutputBytes == NULL)
         return MMSYSERR_INVALPARAM;
-    uint64_t block = s->channels * 2, bytes;
-    if (fdwSize & ACM_STREAMSIZEF_DESTINATION) /* MP3 bytes that give cbInput PCM bytes */
-        bytes = cbInput / block * 5 / 4 + 1441;
-    else
-        bytes = ((uint64_t)cbInput * MAX_FRAMES_PER_BYTE + MAX_FRAMES_PER_MP3_FRAME) * block;
+    uint64_t block = s->channels * 2;
+    uint64_t bytes = ((uint64_t)cbInput * MAX_FRAMES_PER_BYTE + MAX_FRAMES_PER_MP3_FRAME) * block;
     if (bytes > UINT32_MAX)
         return ACMERR_NOTPOSSIBLE;
     *pdwOutputBytes = (uint32_t)bytes;
