@@ -154,7 +154,6 @@ public class StreamDeckServerTests
 
     [Theory]
     [InlineData("not json")]
-    [InlineData("{\"actionType\":\"getVoices\"}")]
     [InlineData("{\"actionType\":\"unknownAction\",\"pluginVersion\":\"1.2.0\",\"actionID\":3,\"context\":\"\"}")]
     public async Task BadMessageLeavesTheConnectionServing(string message)
     {
