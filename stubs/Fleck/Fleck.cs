@@ -58,29 +58,28 @@ namespace Fleck
         // Answers the upgrade request with 101 and its Sec-WebSocket-Accept; any other request gets 400.
         static async Task Accept(TcpClient client, Action<IWebSocketConnection> config)
         {
-            NetworkStream stream = client.GetStream();
-            StringBuilder request = new StringBuilder();
-            int next;
-            while (!request.ToString().EndsWith("\r\n\r\n") && (next = stream.ReadByte()) >= 0)
-                request.Append((char)next);
-            string key = request.ToString().Split(new[] { "\r\n" }, StringSplitOptions.None)
-                .Where(line => line.StartsWith("Sec-WebSocket-Key:", StringComparison.OrdinalIgnoreCase))
-                .Select(line => line.Substring(line.IndexOf(':') + 1).Trim()).FirstOrDefault();
-            string response = key == null
-                ? "HTTP/1.1 400 Bad Request\r\nContent-Length: 0\r\nConnection: close\r\n\r\n"
-                : "HTTP/1.1 101 Switching Protocols\r\nUpgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Accept: " +
-                  Convert.ToBase64String(SHA1.Create().ComputeHash(Encoding.ASCII.GetBytes(key + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11"))) + "\r\n\r\n";
-            byte[] bytes = Encoding.ASCII.GetBytes(response);
-            await stream.WriteAsync(bytes, 0, bytes.Length);
-            if (key == null)
+            using (client)
             {
-                client.Close();
-                return;
+                NetworkStream stream = client.GetStream();
+                StringBuilder request = new StringBuilder();
+                int next;
+                while (!request.ToString().EndsWith("\r\n\r\n") && (next = stream.ReadByte()) >= 0)
+                    request.Append((char)next);
+                string key = request.ToString().Split(new[] { "\r\n" }, StringSplitOptions.None)
+                    .Where(line => line.StartsWith("Sec-WebSocket-Key:", StringComparison.OrdinalIgnoreCase))
+                    .Select(line => line.Substring(line.IndexOf(':') + 1).Trim()).FirstOrDefault();
+                string response = key == null
+                    ? "HTTP/1.1 400 Bad Request\r\nContent-Length: 0\r\nConnection: close\r\n\r\n"
+                    : "HTTP/1.1 101 Switching Protocols\r\nUpgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Accept: " +
+                      Convert.ToBase64String(SHA1.Create().ComputeHash(Encoding.ASCII.GetBytes(key + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11"))) + "\r\n\r\n";
+                byte[] bytes = Encoding.ASCII.GetBytes(response);
+                await stream.WriteAsync(bytes, 0, bytes.Length);
+                if (key == null)
+                    return;
+                WebSocketConnection connection = new WebSocketConnection();
+                config(connection);
+                await connection.Serve(WebSocketProtocol.CreateFromStream(stream, true, null, TimeSpan.Zero));
             }
-            WebSocketConnection connection = new WebSocketConnection();
-            config(connection);
-            await connection.Serve(WebSocketProtocol.CreateFromStream(stream, true, null, TimeSpan.Zero));
-            client.Close();
         }
     }
 
