@@ -2182,11 +2182,13 @@ namespace GarneLor
                         {
                             Name = voiceParam.Name,
                             Style = (Style)this.FindResource("AnimatedSwitch"),
+                            IsChecked = voiceParam.Value != 0,
                             HorizontalAlignment = HorizontalAlignment.Center,
                             Height = 40,
                             Margin = new Thickness(50, 5, 0, 0)
                         };
                         voiceParamSwitch.Checked += SwitchParam_Checked;
+                        voiceParamSwitch.Unchecked += SwitchParam_Checked;
                         paramPanel.Children.Add(voiceParamSwitch);
                         VoiceParamElements.Children.Add(paramPanel);
                     }
@@ -2222,12 +2224,12 @@ namespace GarneLor
             foreach (VoiceParameter param in audioManager.VoiceParameters)
             {
                 json += "\"" + param.Name
-                    + "\": {\"default\": " + param.Default
-                    + ",  \"maxvalue\": " + param.MaxValue
-                    + ",  \"minvalue\": " + param.MinValue
-                    + ",  \"typecontroller\": " + param.TypeController
-                    + ",  \"switchGroup\": " + param.SwitchGroup
-                    + ",  \"value\": " + param.Value
+                    + "\": {\"default\": " + param.Default.ToString(CultureInfo.InvariantCulture)
+                    + ",  \"maxvalue\": " + param.MaxValue.ToString(CultureInfo.InvariantCulture)
+                    + ",  \"minvalue\": " + param.MinValue.ToString(CultureInfo.InvariantCulture)
+                    + ",  \"typecontroller\": " + param.TypeController.ToString(CultureInfo.InvariantCulture)
+                    + ",  \"switchGroup\": " + param.SwitchGroup.ToString(CultureInfo.InvariantCulture)
+                    + ",  \"value\": " + param.Value.ToString(CultureInfo.InvariantCulture)
                     + " },";
             }
             json = json.Remove(json.Count() - 1);
@@ -3019,7 +3021,6 @@ namespace GarneLor
             audioManager.FeedbackEnabled = Properties.Settings.Default.isFeedbackOnExit;
             audioManager.FxEnabled = Properties.Settings.Default.isEffectOnExit;
             audioManager.BackgroundEnabled = Properties.Settings.Default.isBackgroundOnExit;
-            audioManager.TrackExceptions(analytics);
             ToggleBackground.IsChecked = audioManager.BackgroundEnabled;
             ToggleEffect.IsChecked = audioManager.FxEnabled;
             TaskbarFxItem.IsChecked = audioManager.FxEnabled;
@@ -3039,6 +3040,7 @@ namespace GarneLor
             }
 
             analytics = new TelriRia("VoicesScreen", Properties.Settings.Default.VoiceNameOnExit, audioManager.FxEnabled, audioManager.FeedbackEnabled, Properties.Settings.Default.anClientID, "UA-00000000-0");
+            audioManager.TrackExceptions(analytics);
             analytics.SetLatency((int)(audioManager.streamInfo.inputLatency*1000), (int)(audioManager.streamInfo.outputLatency * 1000));
             timerSession = new System.Threading.Timer(TaskStatus, "state", 1000, 10000);
             try
