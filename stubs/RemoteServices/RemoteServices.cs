@@ -1,17 +1,21 @@
 // Stands in for the remote services GarneLor talks to, which can't be reached here: the vendor's
 // user and licence API (userstarts, linklicense, recoverLicenseKey, getrandomvoices under
-// http://api.desktop-service.example/api.showcases/windowsb2c/) and the analytics collector
-// (http://www.google-analytics.com/collect). A local HTTP server on a free loopback port, reached
-// as the HTTP proxy (http_proxy) of the process, so the code's fixed addresses arrive here whole.
+// http://api.desktop-service.example/api.showcases/windowsb2c/), the analytics collector
+// (http://www.google-analytics.com/collect) and the crash-report service that Feedback uploads the
+// error log to (http://api.crashreports.example/api.showcases/crashwindows/). A local HTTP server on
+// a loopback port, reached as the HTTP proxy (http_proxy, or defaultProxy in an .exe.config) of the
+// process, so the code's fixed addresses arrive here whole. GarneLor's tests start it as a class; run
+// as a program, it serves the port given (a free one when none) until Enter.
 // Requests are form posts whose "content" is RNCryptor-encrypted JSON under the send key; replies
 // are encrypted under the user's UUID + the receive key. It knows no licence: every one is
-// refused. The analytics hits it gets are kept for reading.
+// refused. The analytics hits and the uploaded files (name and bytes) it gets are kept for reading.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
@@ -31,17 +35,21 @@ namespace RemoteServices
         readonly HttpListener listener = new HttpListener();
         readonly List<string> uuids = new List<string>();   // the UUID given each user id (its index + 1)
         readonly List<NameValueCollection> hits = new List<NameValueCollection>();
+        readonly List<KeyValuePair<string, byte[]>> uploads = new List<KeyValuePair<string, byte[]>>();
         readonly Random random = new Random();
 
         /// <summary>The address to give as http_proxy.</summary>
         public string Address { get; }
 
-        public RemoteServer()
+        public RemoteServer(int port = 0)
         {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            if (port == 0)
+            {
+                TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+            }
             Address = "http://127.0.0.1:" + port + "/";
             listener.Prefixes.Add("http://*:" + port + "/");
             listener.Start();
@@ -53,6 +61,22 @@ namespace RemoteServices
         {
             lock (hits)
                 return hits.ToArray();
+        }
+
+        /// <summary>The files uploaded to the crash-report service so far, each as its file name and bytes.</summary>
+        public KeyValuePair<string, byte[]>[] Uploads()
+        {
+            lock (uploads)
+                return uploads.ToArray();
+        }
+
+        static void Main(string[] args)
+        {
+            using (RemoteServer server = new RemoteServer(args.Length > 0 ? int.Parse(args[0]) : 0))
+            {
+                Console.WriteLine("Proxy address: " + server.Address + " (Enter stops)");
+                Console.ReadLine();
+            }
         }
 
         public void Dispose()
@@ -82,9 +106,9 @@ namespace RemoteServices
             try
             {
                 Uri url = context.Request.Url;
-                NameValueCollection form;
-                using (StreamReader reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
-                    form = HttpUtility.ParseQueryString(reader.ReadToEnd());
+                MemoryStream received = new MemoryStream();
+                context.Request.InputStream.CopyTo(received);
+                NameValueCollection form = HttpUtility.ParseQueryString(Encoding.UTF8.GetString(received.ToArray()));
 
                 string reply = null;
                 int status = 404;
@@ -93,6 +117,22 @@ namespace RemoteServices
                     lock (hits)
                         hits.Add(form);
                     status = 200;
+                }
+                else if (context.Request.HttpMethod == "POST" && url.Host == "api.crashreports.example" && url.AbsolutePath == "/api.showcases/crashwindows/")
+                {
+                    // A multipart/form-data post, as WebClient.UploadFile sends it: each file part is kept.
+                    received.Position = 0;
+                    StreamContent upload = new StreamContent(received);
+                    upload.Headers.TryAddWithoutValidation("Content-Type", context.Request.ContentType);
+                    status = 400;
+                    if (upload.IsMimeMultipartContent())
+                    {
+                        foreach (HttpContent part in upload.ReadAsMultipartAsync().GetAwaiter().GetResult().Contents)
+                            if (part.Headers.ContentDisposition?.FileName != null)
+                                lock (uploads)
+                                    uploads.Add(new KeyValuePair<string, byte[]>(part.Headers.ContentDisposition.FileName.Trim('"'), part.ReadAsByteArrayAsync().Result));
+                        status = 200;
+                    }
                 }
                 else if (context.Request.HttpMethod == "POST" && url.Host == "api.desktop-service.example" && url.AbsolutePath.StartsWith(ApiPath))
                 {
@@ -106,9 +146,9 @@ namespace RemoteServices
                 byte[] body = Encoding.UTF8.GetBytes(reply ?? "");
                 context.Response.OutputStream.Write(body, 0, body.Length);
             }
-            catch (JsonReaderException)
+            catch (Exception e) when (e is JsonReaderException || e is IOException)
             {
-                // The request's content decrypted to something that is not JSON.
+                // The request's content decrypted to something that is not JSON, or a multipart body is broken.
                 context.Response.StatusCode = 400;
             }
             finally
