@@ -39,9 +39,9 @@ namespace SimpleConverter
 
 
         /// <summary>
-        /// Async void: exceptions thrown by Process cannot be awaited or caught by the caller.
+        /// Exceptions thrown by Process reach the caller through the returned task.
         /// </summary>
-        public static async void ProcessAsync(String inputFilePath, String outputFolderPath, String outputfilename)
+        public static async Task ProcessAsync(String inputFilePath, String outputFolderPath, String outputfilename)
         {
             await Task.Run(() => Process(inputFilePath, outputFolderPath, outputfilename));
         }

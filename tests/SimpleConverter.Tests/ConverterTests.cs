@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace SimpleConverter.Tests
@@ -84,6 +85,12 @@ namespace SimpleConverter.Tests
 
             var thrown = Assert.Throws(exception, () => Converter.Process(input, folder, "out.wav"));
             Assert.Equal(message, thrown.Message);
+        }
+
+        [Fact]
+        public async Task ProcessAsyncHandsItsErrorToTheCaller()
+        {
+            await Assert.ThrowsAsync<UnsuportedExtensionException>(() => Converter.ProcessAsync(Path.Combine(folder, "clip.ogg"), folder, "out.wav"));
         }
     }
 }

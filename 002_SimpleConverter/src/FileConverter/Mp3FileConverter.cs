@@ -39,12 +39,17 @@ namespace SimpleConverter.FileConverter
                     if (wavRead.WaveFormat.SampleRate != SAMPLE_RATE_OUTPUT)
                         samples.Add(new WdlResamplingSampleProvider(samples[samples.Count - 1], SAMPLE_RATE_OUTPUT));
 
-                    WaveFileWriter.CreateWaveFile16(Converter.BuildOutputFilePath(outputDirectory, outputFileName, SAMPLE_RATE_OUTPUT), samples[samples.Count - 1]);
-
-                    // Disposed in reverse so the outer resampler goes before the reader it wraps.
-                    for (int i = samples.Count - 1; i >= 0; i--)
-                        if (samples[i] is IDisposable)
-                            ((IDisposable)samples[i]).Dispose();
+                    try
+                    {
+                        WaveFileWriter.CreateWaveFile16(Converter.BuildOutputFilePath(outputDirectory, outputFileName, SAMPLE_RATE_OUTPUT), samples[samples.Count - 1]);
+                    }
+                    finally
+                    {
+                        // Disposed in reverse so the outer resampler goes before the reader it wraps.
+                        for (int i = samples.Count - 1; i >= 0; i--)
+                            if (samples[i] is IDisposable)
+                                ((IDisposable)samples[i]).Dispose();
+                    }
                 }
             }
         }

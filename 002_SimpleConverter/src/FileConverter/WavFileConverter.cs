@@ -55,12 +55,17 @@ namespace SimpleConverter.FileConverter
 
                     // CreateWaveFile16 writes 16-bit output from whichever stage is last in the
                     // list.
-                    WaveFileWriter.CreateWaveFile16(Converter.BuildOutputFilePath(outputDirectory, outputfilename, SAMPLE_RATE_OUTPUT), samples[samples.Count - 1]);
-
-                    // Reverse order disposes wrappers before the readers beneath them.
-                    for (int i = samples.Count - 1; i >= 0; i--)
-                        if (samples[i] is IDisposable)
-                            ((IDisposable)samples[i]).Dispose();
+                    try
+                    {
+                        WaveFileWriter.CreateWaveFile16(Converter.BuildOutputFilePath(outputDirectory, outputfilename, SAMPLE_RATE_OUTPUT), samples[samples.Count - 1]);
+                    }
+                    finally
+                    {
+                        // Reverse order disposes wrappers before the readers beneath them.
+                        for (int i = samples.Count - 1; i >= 0; i--)
+                            if (samples[i] is IDisposable)
+                                ((IDisposable)samples[i]).Dispose();
+                    }
                 }
             }
         }
