@@ -75,9 +75,16 @@ public partial class MainWindow : System.Windows.Window
             //lo subirímos
             using (System.Net.WebClient client = new System.Net.WebClient())
             {
-                // The writer is already disposed here, so the appended text is flushed. If
-                // UploadFile throws, Delete is skipped and the log stays.
-                client.UploadFile("http://api.crashreports.example/api.showcases/crashwindows/","POST",filePath);
+                // The writer is already disposed here, so the appended text is flushed. If the
+                // upload fails, Delete is skipped and the log stays for a later send.
+                try
+                {
+                    client.UploadFile("http://api.crashreports.example/api.showcases/crashwindows/","POST",filePath);
+                }
+                catch (System.Net.WebException)
+                {
+                    return;
+                }
             }
 
             //y los borramos
