@@ -47,7 +47,7 @@ namespace TelleTia
             // The storyboard is started with the bubble as its target root, so it animates the
             // bubble's TranslateTransform.Y from 0 to -6 and back, 0.5 s each way, until stopped.
             sb = this.FindResource("yBumpingTopAnim") as Storyboard;
-            sb.Begin(this.bubbleAndContent);
+            sb.Begin(this.bubbleAndContent, true);
         }
 
         /// <summary>
@@ -87,7 +87,7 @@ namespace TelleTia
             this.SpecialOfferText.Visibility = Visibility.Visible;
 
             sb = this.FindResource("yBumpingTopAnim") as Storyboard;
-            sb.Begin(this.bubbleAndContent);
+            sb.Begin(this.bubbleAndContent, true);
 
             this.HasSpecial = true;
         }

@@ -93,7 +93,7 @@ namespace TelleTia
                 // Animates the TranslateTransform declared on bubbleAndContent from 0 to -6 px
                 // over 0.5 s, then back, so one bounce takes 1 s.
                 this.sb = this.FindResource("yBumpingTopAnim") as Storyboard;
-                this.sb.Begin(this.bubbleAndContent);
+                this.sb.Begin(this.bubbleAndContent, true);
             }
             else
             {
@@ -125,13 +125,14 @@ namespace TelleTia
 
             if (bubbleStyle == BubbleStyle.BouncingBubble)
             {
+                this.BubbleViewBox.Visibility = Visibility.Visible;
                 this.bubbleAndContent.Visibility = Visibility.Visible;
                 // Both text panels sit in row 3, so the limited-offer one is hidden to keep them
                 // from overlapping.
                 this.LimitedOfferText.Visibility = Visibility.Hidden;
                 this.SpecialOfferText.Visibility = Visibility.Visible;
                 this.sb = this.FindResource("yBumpingTopAnim") as Storyboard;
-                this.sb.Begin(this.bubbleAndContent);
+                this.sb.Begin(this.bubbleAndContent, true);
             }
             else
             {
@@ -154,7 +155,7 @@ namespace TelleTia
             // Lets this run before any offer has been set.
             if (this.sb != null)
             {
-                this.sb.Stop();
+                this.sb.Stop(this.bubbleAndContent);
             }
         }
 
