@@ -49,6 +49,11 @@ namespace StreamDeckServerAPI
                 socket.OnOpen = () =>
                 {
                     streamDeckDelegate.Log($"OnOpen socket = {socket}");
+                    if (socket.ConnectionInfo.Origin.IsWebPageOrigin())
+                    {
+                        socket.Close();
+                        return;
+                    }
 
                     lock (openShocketsLock)
                         openShockets.Add(socket);
@@ -76,7 +81,7 @@ namespace StreamDeckServerAPI
                         lock (openShocketsLock)
                             openShockets.Remove(socket);
                     }
-                    else
+                    else if (System.Diagnostics.Debugger.IsAttached)
                         System.Diagnostics.Debugger.Break();
                 };
             };
@@ -92,6 +97,7 @@ namespace StreamDeckServerAPI
                 }
                 catch (Exception ex)
                 {
+                    server?.Dispose();
                     server = null;
                     streamDeckDelegate.Log("ERROR Initializing Socket server DEFAULT PORT" + ex.GetType().Name + " " + ex.Message);
                     continue;
@@ -235,7 +241,8 @@ namespace StreamDeckServerAPI
                     streamDeckDelegate.stopAllMemeSounds(actionObject);
                     break;
                 default:
-                    System.Diagnostics.Debugger.Break();
+                    if (System.Diagnostics.Debugger.IsAttached)
+                        System.Diagnostics.Debugger.Break();
                     break;
             }
 

@@ -18,6 +18,8 @@ namespace StreamDeckServerAPI{
         private const int SEND_BUFFER_LENGHT = 1024;       // to send StreamDeck response
 
         private object openShocketsLock = new object();
+        // A WebSocket takes one SendAsync at a time, so requests and replies wait their turn here.
+        private readonly SemaphoreSlim sendLock = new SemaphoreSlim(1);
         List<WebSocketContext> openShockets = new List<WebSocketContext>();
         static StreamDeckServer instance = null;
         static readonly object initLock = new object();
@@ -54,7 +56,8 @@ namespace StreamDeckServerAPI{
             {
                 HttpListenerContext listenerContext = await listener.GetContextAsync();
 
-                if (listenerContext.Request.IsWebSocketRequest)
+                // A browser page may connect too; it names its site as Origin, which a plug-in does not.
+                if (listenerContext.Request.IsWebSocketRequest && !listenerContext.Request.Headers["Origin"].IsWebPageOrigin())
                 {
                     ProcessRequest(listenerContext);
                 }
@@ -84,8 +87,7 @@ namespace StreamDeckServerAPI{
 
                         string responseString = responseFinal.ToString();
                         byte[] responseByteArray = System.Text.Encoding.UTF8.GetBytes(responseString);
-                        webSocketContext.WebSocket.SendAsync(new ArraySegment<byte>(responseByteArray, 0, responseByteArray.Length),
-                            WebSocketMessageType.Text, true, CancellationToken.None);
+                        Send(webSocketContext.WebSocket, responseByteArray);
                     }
                 }
             }
@@ -207,7 +209,8 @@ namespace StreamDeckServerAPI{
                                         break;
 
                                     default:
-                                        Debugger.Break();
+                                        if (Debugger.IsAttached)
+                                            Debugger.Break();
                                         break;
 
                                 }
@@ -225,8 +228,7 @@ namespace StreamDeckServerAPI{
                                     exceptionMessage = "Fail sending the response";
                                     string responseString = responseFinal.ToString();
                                     byte[] responseByteArray = System.Text.Encoding.UTF8.GetBytes(responseString);
-                                    webSocket.SendAsync(new ArraySegment<byte>(responseByteArray, 0, responseByteArray.Length),
-                                    WebSocketMessageType.Text, true, CancellationToken.None);
+                                    await Send(webSocket, responseByteArray);
                                 }
 
                             }
@@ -266,6 +268,20 @@ namespace StreamDeckServerAPI{
             }
         }
 
+        private async Task Send(WebSocket webSocket, byte[] responseByteArray)
+        {
+            await sendLock.WaitAsync();
+            try
+            {
+                await webSocket.SendAsync(new ArraySegment<byte>(responseByteArray, 0, responseByteArray.Length),
+                    WebSocketMessageType.Text, true, CancellationToken.None);
+            }
+            finally
+            {
+                sendLock.Release();
+            }
+        }
+
         private static void LogWriteLine(string message)
         {
             Console.WriteLine("SDS: " + message);
@@ -278,6 +294,13 @@ namespace StreamDeckServerAPI{
         private static Task GetContextAsync(this HttpListener listener)
         {
             return Task.Factory.FromAsync<HttpListenerContext>(listener.BeginGetContext, listener.EndGetContext, TaskCreationOptions.None);
+        }
+
+        // A page in a browser connects with its http or https site as Origin; a plug-in sends none,
+        // or a file or null one.
+        public static bool IsWebPageOrigin(this string origin)
+        {
+            return origin != null && (origin.StartsWith("http://", StringComparison.OrdinalIgnoreCase) || origin.StartsWith("https://", StringComparison.OrdinalIgnoreCase));
         }
 
         public static T[] SubArray<T>(this T[] data, int index, int length)

@@ -21,10 +21,17 @@ namespace Fleck
         Action OnClose { get; set; }
         Action<string> OnMessage { get; set; }
         Action<Exception> OnError { get; set; }
+        WebSocketConnectionInfo ConnectionInfo { get; }
         Task Send(string message);
+        void Close();
     }
 
-    public class WebSocketServer
+    public class WebSocketConnectionInfo
+    {
+        public string Origin { get; internal set; }
+    }
+
+    public class WebSocketServer : IDisposable
     {
         readonly Uri location;
         TcpListener listener;
@@ -46,6 +53,11 @@ namespace Fleck
             Task.Run(() => Listen(config));
         }
 
+        public void Dispose()
+        {
+            listener?.Stop();
+        }
+
         async Task Listen(Action<IWebSocketConnection> config)
         {
             while (true)
@@ -65,9 +77,10 @@ namespace Fleck
                 int next;
                 while (!request.ToString().EndsWith("\r\n\r\n") && (next = stream.ReadByte()) >= 0)
                     request.Append((char)next);
-                string key = request.ToString().Split(new[] { "\r\n" }, StringSplitOptions.None)
-                    .Where(line => line.StartsWith("Sec-WebSocket-Key:", StringComparison.OrdinalIgnoreCase))
+                string Header(string name) => request.ToString().Split(new[] { "\r\n" }, StringSplitOptions.None)
+                    .Where(line => line.StartsWith(name + ":", StringComparison.OrdinalIgnoreCase))
                     .Select(line => line.Substring(line.IndexOf(':') + 1).Trim()).FirstOrDefault();
+                string key = Header("Sec-WebSocket-Key");
                 string response = key == null
                     ? "HTTP/1.1 400 Bad Request\r\nContent-Length: 0\r\nConnection: close\r\n\r\n"
                     : "HTTP/1.1 101 Switching Protocols\r\nUpgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Accept: " +
@@ -77,6 +90,7 @@ namespace Fleck
                 if (key == null)
                     return;
                 WebSocketConnection connection = new WebSocketConnection();
+                connection.ConnectionInfo = new WebSocketConnectionInfo { Origin = Header("Origin") };
                 config(connection);
                 await connection.Serve(WebSocketProtocol.CreateFromStream(stream, true, null, TimeSpan.Zero));
             }
@@ -92,6 +106,7 @@ namespace Fleck
         public Action OnClose { get; set; } = () => { };
         public Action<string> OnMessage { get; set; } = message => { };
         public Action<Exception> OnError { get; set; } = exception => { };
+        public WebSocketConnectionInfo ConnectionInfo { get; set; }
 
         public async Task Send(string message)
         {
@@ -105,6 +120,12 @@ namespace Fleck
             {
                 sending.Release();
             }
+        }
+
+        // Drops the connection; Serve then ends it with OnClose.
+        public void Close()
+        {
+            socket.Abort();
         }
 
         // Reads whole text messages until the peer closes; an error ends the connection after OnError.

@@ -171,4 +171,12 @@ public class StreamDeckServerTests
         HttpResponseMessage response = await http.GetAsync("http://localhost:20000/vmsd/");
         Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
     }
+
+    [Fact]
+    public async Task BrowserPageIsRefused()
+    {
+        using ClientWebSocket client = new ClientWebSocket();
+        client.Options.SetRequestHeader("Origin", "https://example.com");
+        await Assert.ThrowsAsync<WebSocketException>(() => client.ConnectAsync(new Uri("ws://localhost:20000/vmsd/"), CancellationToken.None));
+    }
 }
