@@ -93,9 +93,8 @@ namespace GarneLor {
                         shortcut = shortcut + iteration[i] + '#';
                     }
                 }
-                // Add throws on a repeated voice name in the settings. The IsPro setter uses the
-                // indexer instead, so there the last entry wins.
-                SavedShortcuts.Add(iteration[0], shortcut);
+                // A repeated voice name in the settings keeps its last shortcut, as in the IsPro setter.
+                SavedShortcuts[iteration[0]] = shortcut;
             }
             // "nofx" is always put first, even if the settings already list it.
             voicesFavouriteAvailable.Insert(0, "nofx");
@@ -109,14 +108,14 @@ namespace GarneLor {
             streamInfo = Voicemod.StartStreamDefault();
             LogWriter.LogWrite("Init result with default devices: " + streamInfo.error.ToString());
 
-            // Names are looked up only on success. Find returns null for an unknown id, which
-            // would throw here.
+            // Names are looked up only on success, in the lists last enumerated: enumerating again
+            // would stop the stream just started. An unknown id finds no name.
             if (streamInfo.error >= 0) {
                 _selectedCaptureID = streamInfo.idInputDevice;
-                _selectedCaptureName = CaptureDevices.Find(X => X.id == SelectedCaptureId).deviceName;
+                _selectedCaptureName = capture.Find(X => X.id == SelectedCaptureId).deviceName;
 
                 _selectedRenderID = streamInfo.idOutputDevice;
-                _selectedRenderName = RenderDevices.Find(X => X.id == SelectedRenderId).deviceName;
+                _selectedRenderName = render.Find(X => X.id == SelectedRenderId).deviceName;
 
             }
 
@@ -319,17 +318,15 @@ namespace GarneLor {
             saveFileDialog.FileName = DateTime.Now.Year + "-" + DateTime.Now.Month + "-" + DateTime.Now.Day + "_" + DateTime.Now.Hour + "-" + DateTime.Now.Minute + "-" + DateTime.Now.Second + ".wav";
             saveFileDialog.InitialDirectory = mydocpath;
             saveFileDialog.Title = "Save Recording";
-            saveFileDialog.ShowDialog();
 
-            // If the dialog is cancelled, FileName keeps the timestamped default and becomes a
-            // full path. If it is emptied, the recording is saved to the folder path itself.
-            if (saveFileDialog.FileName != "") {
+            // A cancelled dialog saves nothing; an accepted one always holds a file name.
+            if (saveFileDialog.ShowDialog() == DialogResult.OK) {
                 mydocpath = Path.GetFullPath(saveFileDialog.FileName);
+                Voicemod.SaveRecording(mydocpath);
             }
+            saveFileDialog.Dispose();
 
-            // The recording buffer is cleared after saving, whichever path was used.
-            Voicemod.SaveRecording(mydocpath);
-
+            // The recording buffer is cleared, saved or not.
             Voicemod.ClearRecording();
         }
 
@@ -741,11 +738,10 @@ namespace GarneLor {
                         voiceP.SwitchGroup = (float)property.Value.ElementAt(4).First;
                         voiceP.Value = (float)property.Value.Last.First;
                         resultvoices.Add(voiceP);
-                        // The flag is reassigned on every property, so only the last stored
-                        // parameter decides whether a mismatch with the engine's current defaults
-                        // is reported. The comparison pairs entries by position, so the file must
+                        // Any stored parameter that differs from the engine's current defaults is
+                        // reported. The comparison pairs entries by position, so the file must
                         // list parameters in the same order as the engine.
-                        voiceParamsChanged = ((voiceP.Default != newDefaultParams[iteration].Default) ||
+                        voiceParamsChanged |= ((voiceP.Default != newDefaultParams[iteration].Default) ||
                                              (voiceP.MaxValue != newDefaultParams[iteration].MaxValue) ||
                                              (voiceP.MinValue != newDefaultParams[iteration].MinValue) ||
                                              (voiceP.TypeController != newDefaultParams[iteration].TypeController) ||
@@ -770,6 +766,8 @@ namespace GarneLor {
             catch (Exception ex) {
 
                 Console.WriteLine(ex);
+                // A file that can't be read leaves this voice at the engine's defaults.
+                ResetVoiceParams();
             }
 
         }

@@ -38,6 +38,18 @@ public class AudioManagerTests
     }
 
     [Fact]
+    public void InitStartsTheDefaultDevicesAndLeavesThemRunning()
+    {
+        AudioManager audio = NewAudioManager();
+
+        Assert.True(audio.Init().error >= 0);
+
+        Assert.True(Alrenia.IsRunning());
+        Assert.Equal("Microphone (USB Audio Device)", audio.SelectedCaptureName);
+        Assert.Equal("Speakers (High Definition Audio)", audio.SelectedRenderName);
+    }
+
+    [Fact]
     public void CheckVirtualIsTrueOnBothSidesWhenRealDevicesAreTheDefaults()
     {
         // The engine's defaults are a real microphone and speakers: no alert at start or exit.
@@ -74,6 +86,8 @@ public class AudioManagerTests
         AudioManager audio = NewAudioManager("vr#Control#Shift#V", "sword");
         Assert.Equal("Control#Shift#V", audio.SavedShortcuts["vr"]);
         Assert.Equal("", audio.SavedShortcuts["sword"]);
+        // A voice listed twice takes its last shortcut.
+        Assert.Equal("Alt#S", NewAudioManager("sword", "sword#Alt#S").SavedShortcuts["sword"]);
 
         Settings.Default.FavouriteVoices = new StringCollection { "robot#Control#R" };
         audio.IsPro = true;
