@@ -150,8 +150,8 @@ namespace GarneLor
         }
 
         /// <summary>
-        /// Every call reports the elapsed time, so calling it twice with false reports a zero
-        /// second time.
+        /// Every call reports the effect time, so calling it twice with false reports a zero
+        /// second effect time; voice time is reported only while it runs.
         /// </summary>
         public void IsUsingEffects(bool active)
         {
@@ -186,8 +186,8 @@ namespace GarneLor
         }
 
         /// <summary>
-        /// Voice time is reported once by StopVoiceTracking and again as zero by
-        /// IsUsingEffects(false), because the stopwatch was already reset.
+        /// Voice time is reported once by StopVoiceTracking; IsUsingEffects(false) then finds its
+        /// stopwatch already stopped.
         /// </summary>
         public void StopTracking()
         {
@@ -266,11 +266,16 @@ namespace GarneLor
         {
             StopVoiceTracking();
             this.previousVoice = voiceName;
-            StartVoiceTracking();
+            // With effects off no voice is heard, so the new one is timed once they are on.
+            if (this.effectsActive)
+                StartVoiceTracking();
         }
 
         private void StopVoiceTracking()
         {
+            // A stopped stopwatch was reported and reset when it stopped.
+            if (!this.voiceTime.IsRunning)
+                return;
             this.voiceTime.Stop();
 
             // Time spent on the no-effects voice is never reported.
