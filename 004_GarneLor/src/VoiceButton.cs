@@ -34,8 +34,9 @@ namespace GarneLor
         public event EventHandler onClickConfig;
 
         /// <summary>
-        /// Set by the favourite and config handlers after they check this button, so the next
-        /// Checked pass does not save the voice as the last used one.
+        /// Set by MainWindow's favourite handlers, so the Checked pass that a favourite click causes
+        /// does not save the voice as the last used one; cleared when the favourite or config click
+        /// ends.
         /// </summary>
         public bool handledClick;
 
@@ -245,7 +246,7 @@ namespace GarneLor
             this.textVoiceName.Foreground = Brushes.White;
             this.textVoiceName.FontWeight = FontWeights.Normal;
             this.textVoiceName.Visibility = Visibility.Visible;
-            this.textVoiceName.FontFamily = new FontFamily("Sergoe UI");
+            this.textVoiceName.FontFamily = new FontFamily("Segoe UI");
 
             this.textShortcut.HorizontalAlignment = HorizontalAlignment.Center;
             this.textShortcut.VerticalAlignment = VerticalAlignment.Bottom;
@@ -253,7 +254,7 @@ namespace GarneLor
             this.textShortcut.Foreground = Brushes.Gray;
             this.textShortcut.FontWeight = FontWeights.Normal;
             this.textShortcut.Visibility = Visibility.Visible;
-            this.textShortcut.FontFamily = new FontFamily("Sergoe UI");
+            this.textShortcut.FontFamily = new FontFamily("Segoe UI");
             this.textShortcut.Margin = new Thickness(0, 0, 0, -15);
             this.favButton.Visibility = Visibility.Hidden;
             this.ConfigButton.Visibility = Visibility.Hidden;
@@ -329,8 +330,8 @@ namespace GarneLor
         }
 
         /// <summary>
-        /// Raises the favourite event before selecting the voice. handledClick is set last so the
-        /// Checked pass that runs while IsChecked is set still sees it as false.
+        /// Raises the favourite event before selecting the voice. handledClick is cleared last so a
+        /// later plain selection of this voice is saved again.
         /// </summary>
         private void onMouseFavourite(object sender, RoutedEventArgs e)
         {
@@ -341,10 +342,8 @@ namespace GarneLor
                 {
                     onClickFavourite(this, null);
                 }
-                // Selecting an already checked button raises no Checked event, so handledClick
-                // stays true until another voice is chosen.
                 this.IsChecked = true;
-                this.handledClick = true;
+                this.handledClick = false;
             }
         }
 
@@ -356,7 +355,7 @@ namespace GarneLor
                 onClickConfig(this, null);
             }
             this.IsChecked = true;
-            this.handledClick = true;
+            this.handledClick = false;
         }
 
         private string UppercaseFirst(string s)
