@@ -622,13 +622,15 @@ namespace GarneLor
 
             if (userData.BetaTester && !(tsAccepted))
             {
-                // Show Terms dialog
-
-                var termsWindow = new Terms()
+                // Show Terms dialog on the window's thread: the start response may arrive on another.
+                Dispatcher.Invoke(new Action(() =>
                 {
-                    Owner = this
-                };
-                termsWindow.ShowDialog();
+                    var termsWindow = new Terms()
+                    {
+                        Owner = this
+                    };
+                    termsWindow.ShowDialog();
+                }));
 
                 tsAccepted = Properties.Settings.Default.TermsAccepted;
 
@@ -2402,8 +2404,9 @@ namespace GarneLor
                                 }
                                 if (Properties.Settings.Default.ActivateBeep)
                                 {
-                                    SoundPlayer FXoffSound = new SoundPlayer(Application.GetResourceStream(new Uri("pack://application:,,,/Resources/BeepOff.wav")).Stream);
-                                    FXoffSound.Play();
+                                    using (Stream beep = Application.GetResourceStream(new Uri("pack://application:,,,/Resources/BeepOff.wav")).Stream)
+                                    using (SoundPlayer FXoffSound = new SoundPlayer(beep))
+                                        FXoffSound.Play();
                                 }
                             }
                             else
@@ -2434,8 +2437,9 @@ namespace GarneLor
                                 }
                                 if (Properties.Settings.Default.ActivateBeep)
                                 {
-                                    SoundPlayer FXonSound = new SoundPlayer(Application.GetResourceStream(new Uri("pack://application:,,,/Resources/BeepOn.wav")).Stream);
-                                    FXonSound.Play();
+                                    using (Stream beep = Application.GetResourceStream(new Uri("pack://application:,,,/Resources/BeepOn.wav")).Stream)
+                                    using (SoundPlayer FXonSound = new SoundPlayer(beep))
+                                        FXonSound.Play();
                                 }
                             }
                         }
@@ -2484,8 +2488,9 @@ namespace GarneLor
                                 }
                                 if (Properties.Settings.Default.ActivateBeep)
                                 {
-                                    SoundPlayer FXoffSound = new SoundPlayer(Application.GetResourceStream(new Uri("pack://application:,,,/Resources/BeepOff.wav")).Stream);
-                                    FXoffSound.Play();
+                                    using (Stream beep = Application.GetResourceStream(new Uri("pack://application:,,,/Resources/BeepOff.wav")).Stream)
+                                    using (SoundPlayer FXoffSound = new SoundPlayer(beep))
+                                        FXoffSound.Play();
                                 }
                             }
                             else
@@ -2504,8 +2509,9 @@ namespace GarneLor
                                 }
                                 if (Properties.Settings.Default.ActivateBeep)
                                 {
-                                    SoundPlayer FXonSound = new SoundPlayer(Application.GetResourceStream(new Uri("pack://application:,,,/Resources/BeepOn.wav")).Stream);
-                                    FXonSound.Play();
+                                    using (Stream beep = Application.GetResourceStream(new Uri("pack://application:,,,/Resources/BeepOn.wav")).Stream)
+                                    using (SoundPlayer FXonSound = new SoundPlayer(beep))
+                                        FXonSound.Play();
                                 }
                             }
                         }
