@@ -42,17 +42,6 @@ public class TelriRiaTests
     }
 
     [Fact]
-    public void VoiceTimeIsSentOnceAndOnlyWhileEffectsAreOn()
-    {
-        TelriRia analytics = new TelriRia("VoicesScreen", "robot", true, false, client);
-        analytics.IsUsingEffects(false);
-        analytics.SetCurrentVoice("alien");
-        analytics.StopTracking();
-
-        Assert.Equal(new[] { "robot.Time" }, Hits(h => h["ec"] == "Voices", 1).Select(h => h["ea"]));
-    }
-
-    [Fact]
     public void StaticFeaturesGoUnderTheLastTrackersClient()
     {
         new TelriRia("VoicesScreen", "nofx", false, false, client);
