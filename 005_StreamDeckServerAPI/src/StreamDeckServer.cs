@@ -56,7 +56,6 @@ namespace StreamDeckServerAPI{
             {
                 HttpListenerContext listenerContext = await listener.GetContextAsync();
 
-                // A browser page may connect too; it names its site as Origin, which a plug-in does not.
                 if (listenerContext.Request.IsWebSocketRequest && !listenerContext.Request.Headers["Origin"].IsWebPageOrigin())
                 {
                     ProcessRequest(listenerContext);
