@@ -80,13 +80,13 @@ namespace TelleTia
 
             // Needs a measured bubble and a positive Proportion. A zero height or a zero
             // Proportion gives a width of 0.
-            var h = Bubble.ActualWidth;
-            var w = Bubble.ActualHeight;
+            var w = Bubble.ActualWidth;
+            var h = Bubble.ActualHeight;
             // Picks a text width so that, if the text reflows at the same area, width/height
             // equals Proportion. Example: 300x30 with Proportion 2 gives a = √5 ≈ 2.236 and b ≈
             // 134.2, so about 134x67.
-            var a = Math.Sqrt(h/(Proportion.Value*w));
-            var b = h/a;
+            var a = Math.Sqrt(w/(Proportion.Value*h));
+            var b = w/a;
             this.InsideMessageTextBlock.Width = b;
         }
 
