@@ -11,7 +11,7 @@ namespace SimpleConverter
         /// <summary>
         /// Checked in order and the first match wins, so each extension should appear at most once.
         /// </summary>
-        private static readonly AbstractFileConverter[] Inspectors = new AbstractFileConverter[]
+        private static readonly AbstractFileConverter[] Converters = new AbstractFileConverter[]
         {
             new WavFileConverter(),
             new Mp3FileConverter(),
@@ -24,7 +24,7 @@ namespace SimpleConverter
             String inputFileExtension = System.IO.Path.GetExtension(inputFilePath).ToLower();
             Boolean deteced = false;
 
-            foreach (var converter in Inspectors)
+            foreach (var converter in Converters)
                 if (inputFileExtension == converter.FileExtension)
                 {
                     converter.Convert(inputFilePath, outputFolderPath, outputfilename);
