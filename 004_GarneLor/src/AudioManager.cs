@@ -82,19 +82,19 @@ namespace GarneLor {
             // Everything after the first '#' is joined back, so "robot#Ctrl#R" gives voice "robot"
             // and shortcut "Ctrl#R".
             foreach (string voice in collection) {
-                String[] iteration = voice.Split('#');
-                voicesFavouriteAvailable.Add(iteration[0]);
+                String[] parts = voice.Split('#');
+                voicesFavouriteAvailable.Add(parts[0]);
                 String shortcut = "";
-                for (int i = 1; i < iteration.Length; i++) {
-                    if (i == iteration.Length - 1) {
-                        shortcut = shortcut + iteration[i];
+                for (int i = 1; i < parts.Length; i++) {
+                    if (i == parts.Length - 1) {
+                        shortcut = shortcut + parts[i];
                     }
                     else {
-                        shortcut = shortcut + iteration[i] + '#';
+                        shortcut = shortcut + parts[i] + '#';
                     }
                 }
                 // A repeated voice name in the settings keeps its last shortcut, as in the IsPro setter.
-                SavedShortcuts[iteration[0]] = shortcut;
+                SavedShortcuts[parts[0]] = shortcut;
             }
             // "nofx" is always put first, even if the settings already list it.
             voicesFavouriteAvailable.Insert(0, "nofx");
@@ -165,13 +165,13 @@ namespace GarneLor {
             string[] recDevices = Resources.headphones.Split(',');
             string[] NotReconizedDevices = Resources.notheadphones.Split(',');
 
-            foreach (string notRec in recDevices) {
-                foreach (string rec in NotReconizedDevices) {
-                    if (name.Contains(rec)) {
+            foreach (string rec in recDevices) {
+                foreach (string notRec in NotReconizedDevices) {
+                    if (name.Contains(notRec)) {
                         return false;
                     }
                 }
-                if (name.Contains(notRec)) {
+                if (name.Contains(rec)) {
                     return true;
                 }
             }
@@ -435,22 +435,22 @@ namespace GarneLor {
                 }
 
                 foreach (string voice in collection) {
-                    String[] iteration = voice.Split('#');
+                    String[] parts = voice.Split('#');
                     // A voice is added only once, but its shortcut is still overwritten by each
                     // later entry.
-                    if (voicesFavouriteAvailable.Find(x => x.ToString() == iteration[0]) == null) {
-                        voicesFavouriteAvailable.Add(iteration[0]);
+                    if (voicesFavouriteAvailable.Find(x => x == parts[0]) == null) {
+                        voicesFavouriteAvailable.Add(parts[0]);
                     }
                     String shortcut = "";
-                    for (int i = 1; i < iteration.Length; i++) {
-                        if (i == iteration.Length - 1) {
-                            shortcut = shortcut + iteration[i];
+                    for (int i = 1; i < parts.Length; i++) {
+                        if (i == parts.Length - 1) {
+                            shortcut = shortcut + parts[i];
                         }
                         else {
-                            shortcut = shortcut + iteration[i] + '#';
+                            shortcut = shortcut + parts[i] + '#';
                         }
                     }
-                    SavedShortcuts[iteration[0]] = shortcut;
+                    SavedShortcuts[parts[0]] = shortcut;
                 }
                 // The sets are rebuilt from the _isPro field just assigned.
                 EnumerateVoicesAvailable();
@@ -634,7 +634,7 @@ namespace GarneLor {
         #endregion
 
         #region Improvements
-        //improvement1 - To delete voice params
+        //To delete voice params
         public  void DeleteVoiceParams() {
             // The parameter file is named after VoiceNameSelected. An empty name maps to ".json"
             // in the same folder.
@@ -711,7 +711,7 @@ namespace GarneLor {
             return resultvoices;
         }
 
-        //(CAPMGR-1..3) Voice Params Advanced load files
+        //Voice Params Advanced load files
         public void ReadVoiceParams() {
             List<VoiceParameter> resultvoices = new List<VoiceParameter>();
             List<VoiceParameter> newDefaultParams = getDefaultParams();
