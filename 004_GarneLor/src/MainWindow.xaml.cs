@@ -1087,12 +1087,12 @@ namespace GarneLor
         private void SearchText_TextChanged(object sender, TextChangedEventArgs e)
         {
             TextBox txt = sender as TextBox;
-            String firstToUpper = txt.Text;
-            String firstToLower = txt.Text.ToLower();
-            String toMatch = firstToUpper;
-            if (firstToUpper != "")
+            String text = txt.Text;
+            String lowerText = txt.Text.ToLower();
+            String toMatch = text;
+            if (text != "")
             {
-                toMatch = FirstCharToUpper(firstToUpper);
+                toMatch = FirstCharToUpper(text);
                 ResetText.Visibility = Visibility.Visible;
             }
             else
@@ -1101,8 +1101,8 @@ namespace GarneLor
             }
             foreach (var voice in voiceButtons)
             {
-                if (voice.friendlyName.Contains(firstToUpper) ||
-                    voice.friendlyName.Contains(firstToLower) ||
+                if (voice.friendlyName.Contains(text) ||
+                    voice.friendlyName.Contains(lowerText) ||
                     voice.friendlyName.Contains(toMatch))
                 {
                     voice.Visibility = Visibility.Visible;
@@ -3247,12 +3247,12 @@ namespace GarneLor
                 SettingsScreen.IsEnabled = false;
                 LeftPnlSearch.Visibility = Visibility.Collapsed;
                 contactbtimage.Visibility = Visibility.Collapsed;
-                var test = new System.Windows.Media.Imaging.BitmapImage();
-                test.BeginInit();
-                test.UriSource = new Uri("pack://application:,,,/Resources/MenuSearchVoiceCloseBt.png");
-                test.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnLoad;
-                test.EndInit();
-                MainMenuImage.Source = test;
+                var menuImage = new System.Windows.Media.Imaging.BitmapImage();
+                menuImage.BeginInit();
+                menuImage.UriSource = new Uri("pack://application:,,,/Resources/MenuSearchVoiceCloseBt.png");
+                menuImage.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnLoad;
+                menuImage.EndInit();
+                MainMenuImage.Source = menuImage;
                 MainMenuImage.Width = 25;
                 MainMenuImage.Height = 25;
                 MainMenuImage.MouseDown += LeaveSmallUI_MouseDown;
@@ -3277,20 +3277,20 @@ namespace GarneLor
 
                 LicenseScreen.Visibility = Visibility.Visible;
 
-                var test = new System.Windows.Media.Imaging.BitmapImage();
+                var menuImage = new System.Windows.Media.Imaging.BitmapImage();
                 try
                 {
-                    test.BeginInit();
-                    test.UriSource = new Uri("pack://application:,,,/Resources/MenuVoicesIcon.png");
-                    test.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnLoad;
-                    test.EndInit();
+                    menuImage.BeginInit();
+                    menuImage.UriSource = new Uri("pack://application:,,,/Resources/MenuVoicesIcon.png");
+                    menuImage.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnLoad;
+                    menuImage.EndInit();
                 }
                 catch (Exception)
                 {
-                    test.UriSource = null;
-                    test.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.None;
+                    menuImage.UriSource = null;
+                    menuImage.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.None;
                 }
-                MainMenuImage.Source = test;
+                MainMenuImage.Source = menuImage;
                 MainMenuImage.Width = 40;
                 MainMenuImage.Height = 40;
                 MainMenuImage.MouseDown -= LeaveSmallUI_MouseDown;
