@@ -1719,16 +1719,15 @@ namespace GarneLor
 
         private void OnVoiceChange(object sender, EventArgs e)
         {
-            VoiceButton currentButtonChecked = voiceButtons.Find(X => (X.voiceNumberEngine == audioManager.VoiceSelected));
             VoiceButton voiceButton = (VoiceButton)sender;
-            if (!(sender as VoiceButton).handledClick)
+            if (!voiceButton.handledClick)
             {
                 audioManager.VoiceSelected = voiceButton.voiceNumberEngine;
                 audioManager.VoiceNameSelected = voiceButton.textVoice;
-                (sender as VoiceButton).handledClick = true;
+                voiceButton.handledClick = true;
                 if (ToggleEffect.IsChecked.Value)
                 {
-                    analytics.SetCurrentVoice((sender as VoiceButton).ToString());
+                    analytics.SetCurrentVoice(voiceButton.ToString());
                 }
                 VoiceConfigVoiceName.Text = voiceButton.friendlyName;
             }
@@ -1763,7 +1762,6 @@ namespace GarneLor
             {
                 audioManager.voicesFreeAvailable.Clear();
                 audioManager.voicesFreeAvailable.Add("nofx");
-                List<String> tocheck = new List<string>();
                 foreach (String voice in FreeVoices)
                 {
                     audioManager.voicesFreeAvailable.Add(voice);
@@ -2049,7 +2047,6 @@ namespace GarneLor
 
             if (VoicesSet2.Children.Contains(voice)) VoicesSet2.Children.Remove(voice);
             if (!VoicesSet1.Children.Contains(voice)) VoicesSet1.Children.Add(voice);
-            var barSelected = TaskBarFavourites.Find(X => X.voice.friendlyName == voice.friendlyName);
             analytics.SetFavourite(voice.ToString(), true);
             if (bar != null)
             {
@@ -2084,7 +2081,7 @@ namespace GarneLor
         private void OnFavouriteChange(object sender, EventArgs e)
         {
             VoiceButton voice = (VoiceButton)sender;
-            if (!(sender as VoiceButton).handledClick)
+            if (!voice.handledClick)
             {
                 if (audioManager.VoicesSet1.ContainsValue(voice.ToString()))
                 {
@@ -2989,7 +2986,6 @@ namespace GarneLor
             }
             
             SettingsContent.Opacity = 0;
-            var curVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString();
             var fileVersionInfo = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location);
             string release = fileVersionInfo.ProductVersion;
             this.versiontext.Text = "© 2018 Example Vendor V " + release;
@@ -3218,7 +3214,7 @@ namespace GarneLor
                 audioManager.Dispose();
             }
 
-            ((UIElement)notifyIcon).Visibility = Visibility.Collapsed;
+            notifyIcon.Visibility = Visibility.Collapsed;
             notifyIcon.Dispose();
             Application.Current.Shutdown();
         }
