@@ -164,9 +164,7 @@ namespace StreamDeckServerAPI
             jo["actionObject"] = responseJObject;
             jo["context"] = "";
 
-            string sendString = jo.ToString();
-
-            return sendString;
+            return jo.ToString();
         }
 
         protected string ProcessRecivedJSON(string receivedString)
@@ -178,7 +176,7 @@ namespace StreamDeckServerAPI
 
             Version pluginVersion = new Version(((JValue)jObjectIn["pluginVersion"]).ToString());
 
-            int actionID = ((JToken)((JValue)jObjectIn["actionID"])).ToObject<int>();
+            int actionID = ((JValue)jObjectIn["actionID"]).ToObject<int>();
 
             string stringContext = ((JValue)jObjectIn["context"]).ToString();
 
@@ -260,9 +258,7 @@ namespace StreamDeckServerAPI
                 jo["actionObject"] = jObjectOut;
                 jo["context"] = stringContext;
 
-                string ret = jo.ToString();
-
-                return ret;
+                return jo.ToString();
             }
             return null;
         }

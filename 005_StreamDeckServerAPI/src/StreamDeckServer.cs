@@ -131,7 +131,7 @@ namespace StreamDeckServerAPI{
                     else
                     {
                         byte[] decodificatedReceiveBuffer = receiveBuffer.SubArray(0, result.Count);
-                        receiveBufferTogether.AddRange(decodificatedReceiveBuffer.ToList());
+                        receiveBufferTogether.AddRange(decodificatedReceiveBuffer);
 
                         if (result.EndOfMessage)
                         {
